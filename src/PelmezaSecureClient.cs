@@ -1,6 +1,14 @@
+using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Diagnostics;
+using System.Drawing;
 using System.IO;
+using System.Linq;
+using System.Net;
 using System.Security.Cryptography;
+using System.Text;
+using System.Threading.Tasks;
 using System.Web.Script.Serialization;
 using System.Windows.Forms;
 
@@ -97,5 +105,106 @@ namespace AIONLoginDownloader
         public bool Success;
         public string Token;
         public string Message;
+    }
+
+    public class LauncherForm : Form
+    {
+        private readonly JavaScriptSerializer json = new JavaScriptSerializer();
+        private readonly WebClient web = new WebClient { Encoding = Encoding.UTF8 };
+        private readonly Timer monitor = new Timer { Interval = 3000 };
+        private readonly AppConfig config = AppConfig.Default();
+        public readonly TextBox account = new TextBox();
+        public readonly TextBox password = new TextBox { UseSystemPasswordChar = true };
+        public readonly Label status = new Label();
+        public Process game;
+
+        public LauncherForm()
+        {
+            // Each key that launcher.json holds replaces the field of that name.
+            var file = File.Exists("launcher.json") ? File.ReadAllText("launcher.json") : "{}";
+            foreach (var pair in json.Deserialize<Dictionary<string, object>>(file))
+            {
+                var field = typeof(AppConfig).GetField(pair.Key);
+                field?.SetValue(config, json.ConvertToType(pair.Value, field.FieldType));
+            }
+            Text = config.Title;
+            AutoSize = true;
+            BackgroundImage = File.Exists(config.BackgroundImage) ? Image.FromFile(config.BackgroundImage) : null;
+            Add(new Label { Text = config.LauncherVersion });
+            Add(new Label { Text = config.AuthenticMark });
+            Add(account);
+            Add(password);
+            Add(new Button { Text = "Start" }).Click += (sender, e) => Start();
+            Add(status);
+            AddLink("Register", config.RegisterUrl);
+            AddLink("Discord", config.DiscordUrl);
+            AddLink("Guide", config.GuideUrl);
+            Add(new TextBox { Multiline = true, ReadOnly = true, Height = 99 }).Text = config.NoticeUrl != ""
+                ? web.DownloadString(config.NoticeUrl)
+                : File.Exists(config.NoticeFile) ? File.ReadAllText(config.NoticeFile) : "";
+            var alert = config.AlertUrl != "" ? web.DownloadString(config.AlertUrl) : "";
+            if (alert.Trim() != "")
+            {
+                Shown += (sender, e) => MessageBox.Show(alert);
+            }
+            monitor.Tick += (sender, e) => Watch();
+        }
+
+        private T Add<T>(T control) where T : Control
+        {
+            control.SetBounds(9, Controls.Count * 28 + 9, 380, control.Height);
+            Controls.Add(control);
+            return control;
+        }
+
+        private void AddLink(string text, string url)
+        {
+            Add(new LinkLabel { Text = text, Enabled = url != "" }).LinkClicked += (sender, e) => Process.Start(url);
+        }
+
+        public async Task Start()
+        {
+            var form = new NameValueCollection { { "account", account.Text }, { "password", password.Text } };
+            try
+            {
+                var auth = json.Deserialize<AuthResponse>(Encoding.UTF8.GetString(await web.UploadValuesTaskAsync(config.AuthUrl, form)));
+                status.Text = auth.Message;
+                if (auth.Success && !Blocked())
+                {
+                    game = Process.Start(new ProcessStartInfo(config.GameExecutable, config.GameArguments + " -token:" + auth.Token)
+                    {
+                        WorkingDirectory = config.GameWorkingDirectory,
+                        UseShellExecute = false
+                    });
+                    status.Text = "Game started.";
+                    monitor.Enabled = config.MonitorAfterLaunch;
+                }
+            }
+            catch (Exception ex)
+            {
+                status.Text = ex.Message;
+            }
+        }
+
+        /// <summary>
+        /// Runs on the monitor's tick while the game runs.
+        /// </summary>
+        public void Watch()
+        {
+            monitor.Enabled = !game.HasExited;
+            if (monitor.Enabled && Blocked() && config.CloseGameOnBlockedTool)
+            {
+                game.Kill();
+            }
+        }
+
+        private bool Blocked()
+        {
+            var found = Process.GetProcesses().Select(process => process.ProcessName)
+                .FirstOrDefault(name => config.BlockedProcesses.Any(name.ToLower().Contains))
+                ?? config.BlockedFiles.FirstOrDefault(File.Exists);
+            status.Text = found != null ? "Blocked tool found: " + found : status.Text;
+            return found != null;
+        }
     }
 }
