@@ -17,10 +17,10 @@ namespace AIONLoginDownloader
                 System.Net.ServicePointManager.SecurityProtocol =
                     System.Net.SecurityProtocolType.Tls12;
 
-                System.Windows.Forms.Application.EnableVisualStyles();
-                System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
+                Application.EnableVisualStyles();
+                Application.SetCompatibleTextRenderingDefault(false);
 
-                System.Windows.Forms.Application.Run(new LauncherForm());
+                Application.Run(new LauncherForm());
             }
             catch (Exception ex)
             {
